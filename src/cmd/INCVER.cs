@@ -50,8 +50,8 @@ Auto Increase Version of C# project. You can do it before building.
             var loc = 3;
             if (Args.Count > 1)
             {
-                // An unparsable loc leaves 0, so a bad second argument bumps the first part.
-                int.TryParse(Args[1], out loc);
+                // An unparsable loc keeps the default 3.
+                if (int.TryParse(Args[1], out var parsedLoc)) loc = parsedLoc;
             }
             else
             {
