@@ -70,6 +70,7 @@ namespace BuildMaker
             }
             catch (Exception e)
             {
+                Environment.ExitCode = 1;
                 Console.WriteLine(e);
                 Console.ReadKey();
             }

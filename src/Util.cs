@@ -17,10 +17,12 @@ namespace BuildMaker
         }
 
         /// <summary>
-        /// Adds an "ERROR : " prefix and blank lines; a null line prints just the prefix.
+        /// Adds an "ERROR : " prefix and blank lines; a null line prints just the prefix. The process
+        /// then exits with 1, so a calling build script stops.
         /// </summary>
         public static void WriteErrorLine(string line)
         {
+            Environment.ExitCode = 1;
             Console.WriteLine("\nERROR : " + line + "\n");
         }
     }

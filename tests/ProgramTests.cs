@@ -127,6 +127,12 @@ namespace BuildMaker.Tests
             Assert.Contains("Can not find the file", Run("", "incver", Path.Combine(_dir, "missing.dat")));
             Assert.Contains("Argument illegal", Run("", "replace", file, "a", "1"));
             Assert.Equal("a=1\n", File.ReadAllText(file));
+
+            // A command that throws, here on an invalid regex, exits with 1 so the build stops.
+            Environment.ExitCode = 0;
+            Assert.Contains("Invalid pattern", Run("", "replace", file, "a", "(", "2"));
+            Assert.Equal(1, Environment.ExitCode);
+            Environment.ExitCode = 0;
         }
     }
 }
