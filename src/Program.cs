@@ -15,14 +15,14 @@ namespace BuildMaker
         {
             try
             {
-                var assemble = Assembly.GetExecutingAssembly();
+                var assembly = Assembly.GetExecutingAssembly();
                 // With no arguments, usage is built by reflection from every ICmd type's
                 // Description attribute, so a new command only needs the attribute to appear here.
                 if (args.Length == 0)
                 {
                     //output doc
                     Util.WriteAloneLine("--- BUILD MAKER INSTRUCTION ---");
-                    var types = assemble.GetTypes();
+                    var types = assembly.GetTypes();
                     foreach (var type in types)
                     {
                         if (type.IsInterface) continue;
@@ -50,7 +50,7 @@ namespace BuildMaker
                 var cmdArgs = args.ToList().GetRange(1, args.Length - 1);
                 // The command name is upper-cased to match the class name, so "incver" finds
                 // INCVER; an unknown name yields null rather than throwing.
-                var cmdInstance = assemble.CreateInstance(typeof(ICmd).Namespace + "." + cmd) as ICmd;
+                var cmdInstance = assembly.CreateInstance(typeof(ICmd).Namespace + "." + cmd) as ICmd;
                 if (cmdInstance == null)
                 {
                     Util.WriteErrorLine("Illegal Command：" + cmd);
