@@ -31,7 +31,7 @@ namespace BuildMaker
                         var attrs = type.GetCustomAttributes(false);
                         // Matched by type name, then cast; a type without the attribute gives null
                         // and prints an empty description.
-                        var descAttr = attrs.Cast<Attribute>().FirstOrDefault(a => a.GetType().Name == "DescriptionAttribute") as System.ComponentModel.DescriptionAttribute;
+                        var descAttr = attrs.FirstOrDefault(a => a.GetType().Name == "DescriptionAttribute") as System.ComponentModel.DescriptionAttribute;
                         Util.WriteLine("\t" + descAttr?.Description.Replace("\n", "\n\t") + "\n");
                     }
                     Console.ReadKey();
